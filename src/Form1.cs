@@ -140,7 +140,7 @@ namespace HB201
                             // Byte 2 holds the month in bits 0-3, the control flag in bits 4-5 and
                             // the two low bits of HCT in bits 6-7.
                             int kd = Convert.ToInt32( RData[2] & 0x0F);
-                            int kf = Convert.ToInt32( RData[2] & 0x30);  //控制液{Y/N}
+                            int kf = Convert.ToInt32( RData[2] & 0x30) >> 4;  //控制液{Y/N}
 
                             int kv1 = RData[3];
                             int kv2 = Convert.ToInt32( RData[2] & 0xC0);

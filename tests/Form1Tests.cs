@@ -18,11 +18,13 @@ namespace HB201.Tests
             "2019-03-07 14:30,N,14.0,40.2",
             "2021-05-06 09:10,N,50.0,45.0",
             "2020-01-02 08:05,N,30.1,37.0",
+            "2022-12-31 23:59,Y,12.5,38.3",
         };
         private static readonly string[][] Rows =
         {
             new[] { "19/3/7", "14:30", "N", "14", "40.2" },
             new[] { "20/1/2", "8:5", "N", "30.1", "37" },
+            new[] { "22/12/31", "23:59", "Y", "12.5", "38.3" },
         };
 
         private UsbCable cable;
@@ -169,7 +171,7 @@ namespace HB201.Tests
             Plug();
             Start();
             Upload();
-            Assert.Equal(new[] { "Comport Connected!", "Metet Connected", "SN:HB201234", "Set Time ok!", " Update Value: HB=14", " Update Value: HB=30.1" }, List());
+            Assert.Equal(new[] { "Comport Connected!", "Metet Connected", "SN:HB201234", "Set Time ok!", " Update Value: HB=14", " Update Value: HB=30.1", " Update Value: HB=12.5" }, List());
             Assert.Equal(Rows, Grid());
         }
 
