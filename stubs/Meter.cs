@@ -64,7 +64,7 @@ namespace HB201.Stubs
 
         private void Answer(byte[] frame)
         {
-            if ((frame.Skip(1).Take(9).Sum(b => b) & 0xFF) != frame[10])
+            if (Checksum(frame) != frame[10])
                 return;
             lock (Frames)
                 Frames.Add(frame);
@@ -89,6 +89,12 @@ namespace HB201.Stubs
                 (hb >> 8 & 3) | time.Minute << 2, time.Hour | (year & 7) << 5, (year >> 3 & 7) | time.Day << 3, 0, 0);
         }
 
+        /// <summary>The low 8 bits of the sum of bytes 1-9, in frames both ways.</summary>
+        private static byte Checksum(byte[] frame)
+        {
+            return (byte)(frame.Skip(1).Take(9).Sum(b => b) & 0xFF);
+        }
+
         private static byte[] Frame(int command, params int[] data)
         {
             byte[] frame = new byte[11];
@@ -96,7 +102,7 @@ namespace HB201.Stubs
             frame[1] = (byte)command;
             for (int i = 0; i < 8; i++)
                 frame[2 + i] = (byte)data[i];
-            frame[10] = (byte)(frame.Skip(1).Take(9).Sum(b => b) & 0xFF);
+            frame[10] = Checksum(frame);
             return frame;
         }
     }

@@ -141,6 +141,14 @@ namespace HB201.Tests
                 return meter.Frames.Count(frame => frame.SequenceEqual(Disconnect));
         }
 
+        private void AssertEndedAfterTwoDisconnects(Meter meter)
+        {
+            Assert.True(program.Join(10000));
+            Until(() => Disconnects(meter) >= 2);
+            Thread.Sleep(500);
+            Assert.Equal(2, Disconnects(meter));
+        }
+
         [Fact]
         public void StartWithoutCableListsComportError()
         {
@@ -197,10 +205,7 @@ namespace HB201.Tests
             Meter meter = Plug();
             Start();
             Click("btnExit");
-            Assert.True(program.Join(10000));
-            Until(() => Disconnects(meter) >= 2);
-            Thread.Sleep(500);
-            Assert.Equal(2, Disconnects(meter));
+            AssertEndedAfterTwoDisconnects(meter);
         }
 
         [Fact]
@@ -209,10 +214,7 @@ namespace HB201.Tests
             Meter meter = Plug();
             Start();
             form.Invoke(new Action(form.Close));
-            Assert.True(program.Join(10000));
-            Until(() => Disconnects(meter) >= 2);
-            Thread.Sleep(500);
-            Assert.Equal(2, Disconnects(meter));
+            AssertEndedAfterTwoDisconnects(meter);
         }
     }
 }
