@@ -31,8 +31,8 @@ namespace HB201.Stubs
             slave = open(PortName, O_RDWR | O_NOCTTY);
         }
 
-        /// <summary>Waits for bytes from the program; 0 or less once the cable is unplugged, and then
-        /// closes the master, so that no later cable can reuse its number under a waiting reader.</summary>
+        /// <summary>Waits for bytes from the program. The master is closed here, once a read fails, and
+        /// not in Dispose, so that no later cable can reuse its number under a reader still waiting.</summary>
         public int Read(byte[] buffer)
         {
             int n = read(master, buffer, (IntPtr)buffer.Length);
