@@ -59,9 +59,11 @@ namespace HB201
             if (IsComport == true)
             {
                 OPCode = 0;
+                RDataCount = 0;
                 // The reply to this 6-byte handshake is not validated. Only its byte count moves
                 // the handler on.
                 byte[] RandomData = new byte[] { 0x55, 0x01, 0xBB, 0X11, 0x0D, 0x0A };
+                spCom.DataReceived -= new SerialDataReceivedEventHandler(port_DataReceived);
                 spCom.DataReceived += new SerialDataReceivedEventHandler(port_DataReceived);
                 spCom.Write(RandomData, 0, 6);
             }
@@ -98,12 +100,14 @@ namespace HB201
                 
                 System.Int32 OneByte = InputBuf[i];
                 // A meter-to-PC frame starts only at an 0xDD byte that arrives after the previous
-                // frame reached index 10. Index 10 holds its checksum and ends it.
+                // frame reached index 10, and any other byte after that frame is dropped. Index 10
+                // holds its checksum and ends it.
                 if (OneByte == 0xDD && RDataCount > 10)
                 {
                     RDataCount = 0;
                     Array.Clear(RData, 0, 11);
                 }
+                if (RDataCount > 10) continue;
                 RData[RDataCount] = InputBuf[i];             
                 if (RDataCount > 0 & RDataCount < 10)
                 {
@@ -406,8 +410,10 @@ namespace HB201
                             spCom.PortName = "";
                         }
 
+                        rk2.Close();
                     }
                 }
+                rk1.Close();
             }
 
             return rtnValue;

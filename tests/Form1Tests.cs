@@ -184,6 +184,18 @@ namespace HB201.Tests
         }
 
         [Fact]
+        public void UploadDataASecondTimeReadsTheMeterAgain()
+        {
+            Plug();
+            Start();
+            Upload();
+            Click("btnReceiveAll");
+            Until(() => Grid().Length == 2 * Rows.Length);
+            Assert.Equal(2, List().Count(item => item == "Set Time ok!"));
+            Assert.Equal(Rows.Concat(Rows), Grid());
+        }
+
+        [Fact]
         public void OutputExcelWritesGridToTheNamedCsv()
         {
             Plug();
