@@ -62,10 +62,10 @@ namespace HB201
                 RDataCount = 0;
                 // The reply to this 6-byte handshake is not validated. Only its byte count moves
                 // the handler on.
-                byte[] RandomData = new byte[] { 0x55, 0x01, 0xBB, 0X11, 0x0D, 0x0A };
+                byte[] SendData = new byte[] { 0x55, 0x01, 0xBB, 0X11, 0x0D, 0x0A };
                 spCom.DataReceived -= new SerialDataReceivedEventHandler(port_DataReceived);
                 spCom.DataReceived += new SerialDataReceivedEventHandler(port_DataReceived);
-                spCom.Write(RandomData, 0, 6);
+                spCom.Write(SendData, 0, 6);
             }
             else
             {
@@ -210,8 +210,8 @@ namespace HB201
 
             // PC-to-meter frames are 11 bytes: 0xAA, the command, eight data bytes and a checksum.
             // With all-zero data the checksum equals the command byte.
-            byte[] RandomData = new byte[] { 0xAA, 0x0F, 0, 0, 0, 0, 0, 0, 0, 0, 0x0F };
-            spCom.Write(RandomData, 0, 11);
+            byte[] SendData = new byte[] { 0xAA, 0x0F, 0, 0, 0, 0, 0, 0, 0, 0, 0x0F };
+            spCom.Write(SendData, 0, 11);
             OPCode = 0x0F;
         }
 
@@ -228,8 +228,8 @@ namespace HB201
             // The checksum adds the command 0x16 (22) to the six time bytes. For example,
             // 22+24+3+7+14+30+5 = 105.
             int myChecksum = 22 + (DateTime.Now.Year - 2000) + DateTime.Now.Month + DateTime.Now.Day + DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second;
-            byte[] RandomData = { 0xAA, 0x16, myYear, myMonth, myDay, myHour, myMinute, mySecond, 0, 0, Convert.ToByte(myChecksum) };
-            spCom.Write(RandomData, 0, 11);
+            byte[] SendData = { 0xAA, 0x16, myYear, myMonth, myDay, myHour, myMinute, mySecond, 0, 0, Convert.ToByte(myChecksum) };
+            spCom.Write(SendData, 0, 11);
             OPCode = 0x16;
         }
 
@@ -239,8 +239,8 @@ namespace HB201
         {
             // The request goes out as command 0x10, but its replies are parsed under OPCode 0x0C,
             // the record layout.
-            byte[] RandomData = new byte[] { 0xAA, 0x10, 0, 0, 0, 0, 0, 0, 0, 0, 0x10 };
-            spCom.Write(RandomData, 0, 11);
+            byte[] SendData = new byte[] { 0xAA, 0x10, 0, 0, 0, 0, 0, 0, 0, 0, 0x10 };
+            spCom.Write(SendData, 0, 11);
             OPCode = 0x0C;
         }
 
