@@ -120,18 +120,16 @@ namespace HB201
                     // as a record.
                     if (CheckMeterToPCChecksum(RData) == true)
                     {
-                        string ShowMsgg;
                         if (OPCode == 0x0F)  //讀取Barcode
                         {
-                            string Scode = "";
+                            string serialNumber = "";
                             for (int k = 2; k < 10; k++)
                             {
                                 // Bytes 2-9 are taken as eight single-byte characters of the
                                 // serial number.
-                                Scode = Scode + Convert.ToChar(RData[k]);
+                                serialNumber = serialNumber + Convert.ToChar(RData[k]);
                             }
-                            ShowMsgg = "SN:" + Scode;
-                            myUI2(ShowMsgg);
+                            myUI2("SN:" + serialNumber);
                             SetMeterTime();
                         }
                         else if (OPCode == 0x16)  //設定量測儀時間
@@ -143,58 +141,45 @@ namespace HB201
                         {
                             // Byte 2 holds the month in bits 0-3, the control flag in bits 4-5 and
                             // the two low bits of HCT in bits 6-7.
-                            int kd = Convert.ToInt32( RData[2] & 0x0F);
-                            int kf = Convert.ToInt32( RData[2] & 0x30) >> 4;  //控制液{Y/N}
+                            int month = RData[2] & 0x0F;
+                            int control = (RData[2] & 0x30) >> 4;  //控制液{Y/N}
 
-                            int kv1 = RData[3];
-                            int kv2 = Convert.ToInt32( RData[2] & 0xC0);
                             // HCT is 10 bits with byte 3 as the high 8. For example, byte 3 = 100
                             // with top bits 2 gives 402, shown as 40.2.
-                            int kv = (kv1 * 4) + (kv2 >> 6);
+                            int hct = (RData[3] * 4) + ((RData[2] & 0xC0) >> 6);
 
-                            int kv3 = RData[4];
-                            int kv4 = Convert.ToInt32( RData[5] & 0x03);
                             // HB is byte 4 plus bits 0-1 of byte 5 as bits 8-9. For example, 140
                             // and 0 give 140, shown as 14.
-                            int kv5 = (kv4 * 256) + kv3;
+                            int hb = ((RData[5] & 0x03) * 256) + RData[4];
 
-                            int kv6 = Convert.ToInt32( RData[5] & 0xFC);
                             // Minute is bits 2-7 of byte 5.
-                            int ku = kv6 >> 2;
+                            int minute = (RData[5] & 0xFC) >> 2;
 
-                            int kv7 = Convert.ToInt32( RData[6] & 0x1F);//小時(0-23)  
-                            int kv8 = Convert.ToInt32( RData[6] & 0xE0);
-                            int kv9 = RData[7] & 0x07;
-                            int kv10 = kv9 * 8;
+                            int hour = RData[6] & 0x1F;//小時(0-23)  
                             // Year is bits 5-7 of byte 6 plus bits 0-2 of byte 7 as bits 3-5. For
                             // example, 3 and 2 give 3 + 16 = 19, shown without a century.
-                            int kw = (kv8 >> 5) + kv10; //年
+                            int year = ((RData[6] & 0xE0) >> 5) + (RData[7] & 0x07) * 8; //年
 
-                            int kx1 = Convert.ToInt32( RData[7] & 0xF8);
                             // Day is bits 3-7 of byte 7.
-                            int kh = kx1 >> 3;
+                            int day = (RData[7] & 0xF8) >> 3;
 
-                            string kt = kw + "/" + kd + "/" + kh;
-                            // kt is already a string, so the T format leaves it unchanged, for
-                            // example 19/3/7 with no zero padding.
-                            string myStr1 = String.Format("{0:T}", kt);//setting-"Rdate"
+                            // For example 19/3/7, with no zero padding.
+                            string date = year + "/" + month + "/" + day;//setting-"Rdate"
 
-                            string kj = kv7 + ":" + ku;
-                            string myStr2 = String.Format("{0:T}", kj);//setting-"Rtime"
+                            string time = hour + ":" + minute;//setting-"Rtime"
 
-                            string myStr3 = "N";
-                            string myStr4 = Convert.ToString(Math.Round(Convert.ToDouble(kv5) / 10, 2, System.MidpointRounding.AwayFromZero));
-                            string myStr5 = Convert.ToString(Math.Round(Convert.ToDouble(kv) / 10, 2, System.MidpointRounding.AwayFromZero));
-                            if (kf ==1) myStr3 = "Y";
+                            string ctl = "N";
+                            string hbText = Convert.ToString(Math.Round(Convert.ToDouble(hb) / 10, 2, System.MidpointRounding.AwayFromZero));
+                            string hctText = Convert.ToString(Math.Round(Convert.ToDouble(hct) / 10, 2, System.MidpointRounding.AwayFromZero));
+                            if (control ==1) ctl = "Y";
 
                             // Raw HB values of 500 (50.0 g/dL) or more are dropped and never reach
                             // the grid or the CSV.
-                            if (kv5 < 500)
+                            if (hb < 500)
                             {
-                                myUI1(myStr1, myStr2, myStr3, myStr4, myStr5); //顯示於DataGridView
+                                myUI1(date, time, ctl, hbText, hctText); //顯示於DataGridView
 
-                                ShowMsgg = " Update Value: HB=" + myStr4;
-                                myUI2(ShowMsgg);
+                                myUI2(" Update Value: HB=" + hbText);
                             }
                         }
                     }
