@@ -18,8 +18,8 @@ namespace HB201
 
         private delegate void HandleInterfaceUpdateDelegate(string text);
 		
-        private delegate void myUICallBack1(string myStr1, string myStr2, string myStr3, string myStr4, string myStr5);  //委派給顯示dgrdBG1使用
-        private delegate void myUICallBack2(string myStr);  //委派給顯示listbox使用
+        private delegate void ShowRecordCallBack(string myStr1, string myStr2, string myStr3, string myStr4, string myStr5);  //委派給顯示dgrdBG1使用
+        private delegate void ShowMessageCallBack(string myStr);  //委派給顯示listbox使用
 
         private int MCount;
         private int MNowno;
@@ -43,13 +43,13 @@ namespace HB201
             // write.
             if (GetPort() != "")
             {
-                myUI2("Comport Connected!");
+                ShowMessage("Comport Connected!");
                 spCom.Open();
                 IsComport = true;                 
             }
             else
             {
-                myUI2("Comport Error!");
+                ShowMessage("Comport Error!");
             }           
         }
 
@@ -94,7 +94,7 @@ namespace HB201
                 {
                     Array.Clear(RData, 0, 11);
                     RDataCount = 10;
-                    myUI2("Metet Connected");
+                    ShowMessage("Metet Connected");
                     ReadBarcode();
                 }
                 
@@ -129,12 +129,12 @@ namespace HB201
                                 // serial number.
                                 serialNumber = serialNumber + Convert.ToChar(RData[k]);
                             }
-                            myUI2("SN:" + serialNumber);
+                            ShowMessage("SN:" + serialNumber);
                             SetMeterTime();
                         }
                         else if (OPCode == 0x16)  //設定量測儀時間
                         {
-                            myUI2("Set Time ok!");
+                            ShowMessage("Set Time ok!");
                             GetAllRecord(); 
                         }
                         else if (OPCode == 0x0C)  //讀取血紅素檢測資料，顯示於DataGridView中
@@ -177,9 +177,9 @@ namespace HB201
                             // the grid or the CSV.
                             if (hb < 500)
                             {
-                                myUI1(date, time, ctl, hbText, hctText); //顯示於DataGridView
+                                ShowRecord(date, time, ctl, hbText, hctText); //顯示於DataGridView
 
-                                myUI2(" Update Value: HB=" + hbText);
+                                ShowMessage(" Update Value: HB=" + hbText);
                             }
                         }
                     }
@@ -339,7 +339,7 @@ namespace HB201
                             {
                                 case 1:
                                     SerialKeyName = @"SYSTEM\CurrentControlSet\Services\Ser2pl\Enum";
-                                    myUI2("Windows XP");
+                                    ShowMessage("Windows XP");
                                     break;
                             }
                             break;
@@ -352,12 +352,12 @@ namespace HB201
                                         // Only 32-bit Windows 7 uses the Ser2plx86 service key.
                                         // Every other system keeps Ser2pl.
                                         SerialKeyName = @"SYSTEM\CurrentControlSet\Services\Ser2plx86\Enum";
-                                        myUI2("Windows7 32bit");
+                                        ShowMessage("Windows7 32bit");
                                     }
                                     else if (Environment.Is64BitOperatingSystem == true)
                                     {
                                         SerialKeyName = @"SYSTEM\CurrentControlSet\Services\Ser2pl\Enum";
-                                        myUI2("Windows7 64bit");
+                                        ShowMessage("Windows7 64bit");
                                     }
                                     break;
                             }
@@ -404,14 +404,14 @@ namespace HB201
             return rtnValue;
         }
 
-        private void myUI1(string myStr1, string myStr2, string myStr3,string myStr4, string myStr5) //顯示於dgrdBG1
+        private void ShowRecord(string myStr1, string myStr2, string myStr3,string myStr4, string myStr5) //顯示於dgrdBG1
         {
             // The serial handler calls this from a worker thread. Invoke blocks that thread until
             // the row is added on the UI thread.
             if (this.InvokeRequired)
             {
-                myUICallBack1 myUI = new myUICallBack1(myUI1);  //委派
-                this.Invoke(myUI, new object[] { myStr1, myStr2, myStr3, myStr4, myStr5});
+                ShowRecordCallBack callBack = new ShowRecordCallBack(ShowRecord);  //委派
+                this.Invoke(callBack, new object[] { myStr1, myStr2, myStr3, myStr4, myStr5});
             }
             else
             {          
@@ -419,13 +419,13 @@ namespace HB201
             }
         }
 
-        private void myUI2(string myStr)   //處理委派事件，顯示於listbox中
+        private void ShowMessage(string myStr)   //處理委派事件，顯示於listbox中
         {            
             //如果非當前執行緒建立的控制項(UI)，InvokeRequired需要委派呼叫Control.Invoke
             if (this.InvokeRequired)
             {
-                myUICallBack2 myUI = new myUICallBack2(myUI2);  //呼叫委派
-                this.Invoke(myUI, new object[] { myStr });
+                ShowMessageCallBack callBack = new ShowMessageCallBack(ShowMessage);  //呼叫委派
+                this.Invoke(callBack, new object[] { myStr });
             }
             else
             {
