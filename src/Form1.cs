@@ -282,7 +282,7 @@ namespace HB201
             saveFileDialog1.FileName = String.Format("{0:yyMMddHHmmss}", dt) + ".csv";
             if (this.saveFileDialog1.ShowDialog() == DialogResult.OK)
             {
-                string localFilePath = saveFileDialog1.FileName.ToString();
+                string localFilePath = saveFileDialog1.FileName;
                 FileStream fs = new FileStream(localFilePath, FileMode.Create, FileAccess.Write);
                 // Encoding.Default is the system ANSI code page.
                 StreamWriter m_streamWriter = new StreamWriter(fs, System.Text.Encoding.Default);
